@@ -181,8 +181,7 @@ namespace GithubDesktopZhTool
         private void OnSave(object sender, RoutedEventArgs e)
         {
             // Rows are written main first, then render, one per line with CRLF; the Mac and Linux
-            // paths sit in subfolders that are never created here, so writing there fails if they
-            // are missing.
+            // paths sit in subfolders, which are created here when missing.
             var data = "";
             foreach (var menu in MenuDatas)
             {
@@ -192,6 +191,7 @@ namespace GithubDesktopZhTool
             {
                 data += render.Key + C_Split + render.Value + C_Split + render.Group + C_Split + render.Type + "\r\n";
             }
+            Directory.CreateDirectory(Path.GetDirectoryName(CurrentOSPath()));
             File.WriteAllText(CurrentOSPath(), data);
             MessageBox.Show("保存成功");
         }
@@ -254,10 +254,9 @@ namespace GithubDesktopZhTool
                     var text = File.ReadAllText(F_MainPath);
                     foreach (var value in MenuDatas.Where(w => w.Key.Trim() != ""))
                     {
-                        // Split count minus one equals occurrences only when the key is not at
-                        // either end of the text and never adjacent to itself; for "xAyAz" split
-                        // on "A" gives 3 parts, so 2.
-                        value.RepeatCount = $"{text.Split(new string[] { value.Key }, StringSplitOptions.RemoveEmptyEntries).Length - 1}";
+                        // Split count minus one equals occurrences, as empty parts are kept; for
+                        // "AyA" split on "A" gives 3 parts, so 2.
+                        value.RepeatCount = $"{text.Split(new string[] { value.Key }, StringSplitOptions.None).Length - 1}";
                         await Task.Delay(1);
                         progress.Value += 1;
                     }
@@ -267,7 +266,7 @@ namespace GithubDesktopZhTool
                     var text = File.ReadAllText(F_RenderPath);
                     foreach (var value in RenderDatas.Where(w => w.Key.Trim() != ""))
                     {
-                        value.RepeatCount = $"{text.Split(new string[] { value.Key }, StringSplitOptions.RemoveEmptyEntries).Length - 1}";
+                        value.RepeatCount = $"{text.Split(new string[] { value.Key }, StringSplitOptions.None).Length - 1}";
                         await Task.Delay(1);
                         progress.Value += 1;
                     }
@@ -381,9 +380,9 @@ namespace GithubDesktopZhTool
                 // process; the one-second wait gives it time to appear.
                 StartProcess("GitHubDesktop.exe", softWarePath);
                 Thread.Sleep(1000);
-                // An empty result leaves a relative path, so the copy below then targets a folder
-                // under the working directory.
+                // An empty result means the path could not be read, so restoring stops there.
                 var newPath = ProcessPath("GitHubDesktop").Replace("GitHubDesktop.exe", "");
+                if (newPath == "") throw new Exception("未能读取 GitHub Desktop 的运行路径");
                 string appPath = newPath + @"resources\app\";
 
                 // Restoring copies back the files kept in Orig; nothing here fills Orig, so it
