@@ -475,8 +475,7 @@ namespace GithubDesktopZhTool
         /// <param name="SoftWarePath"></param>
         static void StartProcess(string exeName, string SoftWarePath)
         {
-            ProcessStartInfo pstartinfo = null;
-            pstartinfo = new ProcessStartInfo();
+            ProcessStartInfo pstartinfo = new ProcessStartInfo();
             pstartinfo.FileName = exeName;
             pstartinfo.WorkingDirectory = SoftWarePath;
             // With UseShellExecute defaulting to true, the working directory is used to locate the
@@ -494,7 +493,7 @@ namespace GithubDesktopZhTool
                 Process[] myprocess = Process.GetProcessesByName(processName); //注意是无后缀的进程名
                 foreach (Process thisproc in myprocess)
                 {
-                    path = thisproc.MainModule.FileName.ToString();
+                    path = thisproc.MainModule.FileName;
                 }
             }
             catch
