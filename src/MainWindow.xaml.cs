@@ -233,7 +233,7 @@ namespace GithubDesktopZhTool
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void OnNewv(object sender, RoutedEventArgs e)
+        private void OnVx(object sender, RoutedEventArgs e)
         {
             var window = new VxWindow();
             window.Show();
@@ -420,22 +420,22 @@ namespace GithubDesktopZhTool
 
             foreach (var registryKey in rootKeys)
             {
-                using (var localMachine = registryKey.OpenSubKey(uninstallRegPath, false))
+                using (var uninstallKey = registryKey.OpenSubKey(uninstallRegPath, false))
                 {
-                    if (localMachine == null)
+                    if (uninstallKey == null)
                     {
                         continue;
                     }
-                    // 获取 HKEY_LOCAL_MACHINE 下一级的
-                    if (localMachine.GetSubKeyNames() == null)
+                    // 获取卸载项下一级的
+                    if (uninstallKey.GetSubKeyNames() == null)
                     {
                         continue;
                     }
-                    var subKeyNames = localMachine.GetSubKeyNames().ToList();
+                    var subKeyNames = uninstallKey.GetSubKeyNames().ToList();
                     foreach (var keyName in subKeyNames)
                     {
-                        // 获取 HKEY_LOCAL_MACHINE 下一级的 不同目录文件夹
-                        using (var uninst = localMachine.OpenSubKey(keyName, false))
+                        // 获取卸载项下一级的 不同目录文件夹
+                        using (var uninst = uninstallKey.OpenSubKey(keyName, false))
                         {
                             if (uninst == null)
                             {
